@@ -55,6 +55,12 @@ namespace ServidorAplicaciones
 			return valor is byte[] ? BitConverter.ToString((byte[])valor) : Convert.ToString(valor);
 		}
 
+		// The code or text in element 0, "" when there is none.
+		static string Primero(object[] datos)
+		{
+			return datos == null || datos.Length == 0 ? "" : Texto(datos[0]);
+		}
+
 		static string Lista(object[] valores)
 		{
 			return valores.Length + ":" + string.Join(",", valores.Select(Texto));
@@ -62,7 +68,7 @@ namespace ServidorAplicaciones
 
 		public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
 		{
-			if (pDataIN == null || pDataIN.Length == 0 || string.IsNullOrEmpty(Texto(pDataIN[0])))
+			if (Primero(pDataIN) == "")
 			{
 				pDataOUT = new object[0];
 				pStError = "Usuario no valido";
@@ -109,15 +115,15 @@ namespace ServidorAplicaciones
 		public void AsignaEmpresa(object[] pDataIN)
 		{
 			Validar();
-			if (pDataIN.Length == 0 || string.IsNullOrEmpty(Texto(pDataIN[0])))
+			if (Primero(pDataIN) == "")
 				throw new FaultException("Codigo de empresa vacio");
-			empresa = Texto(pDataIN[0]);
+			empresa = Primero(pDataIN);
 		}
 
 		public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
 		{
 			Validar();
-			if (pDataIN.Length == 0 || string.IsNullOrEmpty(Texto(pDataIN[0])))
+			if (Primero(pDataIN) == "")
 			{
 				pDataOUT = new object[0];
 				pStError = "Sentencia SQL vacia";

@@ -70,13 +70,10 @@ namespace KNmCunidBD
 			}
 			catch (TimeoutException ex)
 			{
-				// TimeoutException does not derive from CommunicationException, so it needs its
-				// own catch to get the same single retry.
+				// The server may have applied the delta before the timeout, so it is not resent: the
+				// channel is rebuilt and the caller is told.
 				InicializaServer();
-				object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (result == null)
-					return DBNull.Value;
-				return result;
+				throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
 			}
 			catch (Exception ex)
 			{
@@ -494,12 +491,9 @@ namespace KNmCunidBD
 			}
 			catch (TimeoutException ex)
 			{
+				// The server may have run the statement before the timeout, so it is not resent.
 				InicializaServer();
-				object[] rDataIN = (object[])pDataIN;
-				object[] rDataOUT;
-				int result = com.EjecutarSQL(rDataIN, out rDataOUT, out pStError);
-				pDataOUT = rDataOUT;
-				return result;
+				throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
 			}
 			catch (Exception ex)
 			{
@@ -522,12 +516,14 @@ namespace KNmCunidBD
 
 		/// <summary>
 		/// Saves both values for later reconnects. Each call replaces com with a fresh channel, and
-		/// the previous channel is not closed here.
+		/// the previous channel is aborted so that its connection is released.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
+			if (com != null)
+				((IClientChannel)com).Abort();
 			var sw = new ServiceWrapper<IKNmCunidWCF>(valueA, valueB);
 			this.com = sw.Channel;
 		}

@@ -180,14 +180,22 @@ namespace KNmCunidBD.Tests
 		}
 
 		[Fact]
-		public void Tras_una_caida_EjecutarSQL_y_AS_GetRecords_reconectan_e_ingresan_de_nuevo()
+		public void Tras_una_caida_AS_GetRecords_reconecta_e_ingresa_de_nuevo()
 		{
-			Reiniciar();
-			Assert.Equal(0, cunid.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
-			Assert.Equal(new object[] { "SELECT 1" }, datos);
 			Reiniciar();
 			object parametros = "a";
 			Assert.Equal("dspEmpleados|x|1:a", cunid.AS_GetRecords("dspEmpleados", 0, out cuenta, 0, "x", ref parametros, ref owner));
+		}
+
+		[Fact]
+		public void Tras_un_tiempo_agotado_EjecutarSQL_y_AS_ApplyUpdates_reconectan_sin_reenviar()
+		{
+			Reiniciar();
+			Assert.EndsWith("TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => cunid.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error)).Message);
+			Assert.Equal(0, cunid.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
+			Reiniciar();
+			Assert.EndsWith("TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => cunid.AS_ApplyUpdates("dspEmpleados", "delta", 0, out cuenta, ref owner)).Message);
+			Assert.Equal(DBNull.Value, cunid.AS_ApplyUpdates("dspEmpleados", "delta", 0, out cuenta, ref owner));
 		}
 
 		[Fact]

@@ -12,9 +12,9 @@ namespace KNmCunidBD
 	public interface IKNmCunid
 	{
 		/// <summary>
-		/// Opens the service channel. The two values are kept for reconnects.
+		/// Opens the service channel to the server's host and port, which are kept for reconnects.
 		/// </summary>
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string servidor, string puerto);
 
 		//Funciones del Programa
 

@@ -31,8 +31,8 @@ namespace KNmCunidBD
 		/// </summary>
 		object g_data_in, g_data_out;
 		string g_Txterror;
-		string g_valueA;
-		string g_valueB;
+		string g_servidor;
+		string g_puerto;
 
 		public KNmCunid()
 		{
@@ -509,7 +509,7 @@ namespace KNmCunidBD
 		private void InicializaServer()
 		{
 			// Must run before the login, because ProgramLogin uses the new channel in com.
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_servidor, g_puerto);
 			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
 				throw new System.Runtime.InteropServices.COMException(g_Txterror);
 		}
@@ -518,13 +518,13 @@ namespace KNmCunidBD
 		/// Saves both values for later reconnects. Each call replaces com with a fresh channel, and
 		/// the previous channel is aborted so that its connection is released.
 		/// </summary>
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string servidor, string puerto)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_servidor = servidor;
+			g_puerto = puerto;
 			if (com != null)
 				((IClientChannel)com).Abort();
-			var sw = new ServiceWrapper<IKNmCunidWCF>(valueA, valueB);
+			var sw = new ServiceWrapper<IKNmCunidWCF>(servidor, puerto);
 			this.com = sw.Channel;
 		}
 

@@ -420,8 +420,7 @@ namespace KNmCunidBD
 			try
 			{
 				object[] rDataIN = (object[])pDataIN;
-				int result = com.GenerarRMT(rDataIN);
-				return result;
+				return com.GenerarRMT(rDataIN);
 			}
 			catch (System.ServiceModel.FaultException ex)
 			{
@@ -524,8 +523,7 @@ namespace KNmCunidBD
 			g_puerto = puerto;
 			if (com != null)
 				((IClientChannel)com).Abort();
-			var sw = new ServiceWrapper<IKNmCunidWCF>(servidor, puerto);
-			this.com = sw.Channel;
+			com = new ServiceWrapper<IKNmCunidWCF>(servidor, puerto).Channel;
 		}
 
 		private void OnChannelFaulted(object sender, EventArgs e)
